@@ -48,18 +48,18 @@ namespace VertexShader_Test
             pos = new Vector2((screenW / 2) - 192, screenH / 2);
 
             bigGrass = new Rectangle(0, 0, 384, 128);
-            Rectangle earing = new Rectangle(0, 128, 48, 128);
+            Rectangle piece = new Rectangle(0, 128, 48, 128);
 
-            gras1 = earing;
-            earing.X += 64;
-            gras2 = earing;
-            earing.X += 64;
-            gras3 = earing;
+            gras1 = piece;
+            piece.X += 64;
+            gras2 = piece;
+            piece.X += 64;
+            gras3 = piece;
 
 
             rnd = new Random();
 
-            radius = earing.Width / 2;
+            radius = piece.Width / 2;
 
             spacing = 16;
 
@@ -70,7 +70,7 @@ namespace VertexShader_Test
 
             int i = 0;
 
-            int defer;
+            int shift;
 
             Vector2 spawnPoint = Vector2.Zero;
 
@@ -112,13 +112,13 @@ namespace VertexShader_Test
 
                 flip = false;
 
-                defer = 0;
+                shift = 0;
                 if (randomPos > 5)
                 {
                     flip = true;
-                    defer = -16;
+                    shift = -16;
                 }
-                grassBits[i] = new Sprite(usePiece, new Vector2(spawnPoint.X + rnd.Next(-4, 4) + defer, spawnPoint.Y + rnd.Next(-4, 4)), flip);
+                grassBits[i] = new Sprite(usePiece, new Vector2(spawnPoint.X + rnd.Next(-4, 4) + shift, spawnPoint.Y + rnd.Next(-4, 4)), flip);
                 // Integer division: 128 / 3 * 2 = 84, so the blade pivots near its base.
                 grassBits[i].origin.Y = grassBits[i].rect.Height / 3 * 2;
 
@@ -253,27 +253,27 @@ namespace VertexShader_Test
             pos = new Vector2(px, py);
 
             // Draws the 384 x 128 backdrop in four 96-wide strips, then restores pos.X.
-            int valded = bigGrass.Width / 4;
+            int stripWidth = bigGrass.Width / 4;
 
-            int spir = bigGrass.Height;
+            int stripHeight = bigGrass.Height;
 
-            int originalx = 0;
-            int originaly = 0;
+            int sourceX = 0;
+            int sourceY = 0;
 
-            spriteBatch.Draw(texture, pos, new Rectangle(originalx, originaly, valded, spir), Color.White);
-            originalx += valded;
-            pos.X += valded;
-            spriteBatch.Draw(texture, pos, new Rectangle(originalx, originaly, valded, spir), Color.White);
-            originalx += valded;
-            pos.X += valded;
-            spriteBatch.Draw(texture, pos, new Rectangle(originalx, originaly, valded, spir), Color.White);
-            originalx += valded;
-            pos.X += valded;
-            spriteBatch.Draw(texture, pos, new Rectangle(originalx, originaly, valded, spir), Color.White);
+            spriteBatch.Draw(texture, pos, new Rectangle(sourceX, sourceY, stripWidth, stripHeight), Color.White);
+            sourceX += stripWidth;
+            pos.X += stripWidth;
+            spriteBatch.Draw(texture, pos, new Rectangle(sourceX, sourceY, stripWidth, stripHeight), Color.White);
+            sourceX += stripWidth;
+            pos.X += stripWidth;
+            spriteBatch.Draw(texture, pos, new Rectangle(sourceX, sourceY, stripWidth, stripHeight), Color.White);
+            sourceX += stripWidth;
+            pos.X += stripWidth;
+            spriteBatch.Draw(texture, pos, new Rectangle(sourceX, sourceY, stripWidth, stripHeight), Color.White);
 
             // pos keeps the new Y from the arguments, so Update's hit test uses the drawn
             // location.
-            pos.X -= valded * 3;
+            pos.X -= stripWidth * 3;
 
         }
 
@@ -285,29 +285,29 @@ namespace VertexShader_Test
 
             Rectangle location;
 
-            Sprite thiz;
+            Sprite bit;
 
             int i = 0;
             do
             {
-                thiz = grassBits[i];
+                bit = grassBits[i];
 
-                pos2 = pos + thiz.pos * Openscale;
+                pos2 = pos + bit.pos * Openscale;
 
                 // Squash shortens the blade from the top while the bottom edge stays put.
                 location = (new Rectangle(
-                    (int)(pos2.X + thiz.origin.X),
-                    (int)(pos2.Y + thiz.origin.Y + thiz.squish_amount),
-                    thiz.rect.Width,
-                    thiz.rect.Height - (int)thiz.squish_amount));
+                    (int)(pos2.X + bit.origin.X),
+                    (int)(pos2.Y + bit.origin.Y + bit.squish_amount),
+                    bit.rect.Width,
+                    bit.rect.Height - (int)bit.squish_amount));
 
                 spriteBatch.Draw(
                     texture,
                     location,
-                    thiz.rect,
-                    thiz.col,
-                    thiz.rot,
-                    thiz.origin,
+                    bit.rect,
+                    bit.col,
+                    bit.rot,
+                    bit.origin,
                     SpriteEffects.None,
                     0);
 
