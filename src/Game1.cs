@@ -97,9 +97,9 @@ namespace VertexShader_Test
 
             // On the first update old_mp is zero, so d is the whole mouse position.
             Vector2 d = mp - old_mp;
-            float interpolation = 16f;
+            float mouseRadius = 16f;
 
-            grass.Update(grass.pos, mp, interpolation, d);
+            grass.Update(grass.pos, mp, mouseRadius, d);
 
             // Advances a fixed 0.04 per update, not by elapsed time, and wraps at 2π so the
             // shader's phase stays small and the sway repeats every 157 updates.

@@ -25,7 +25,7 @@ namespace VertexShader_Test
         /// </summary>
         public bool flip;
 
-        public Sprite(Rectangle rectangle, Vector2 position, bool flop, float rotate = 0)
+        public Sprite(Rectangle rectangle, Vector2 position, bool flipped, float rotate = 0)
         {
             rect = rectangle;
             pos = position;
@@ -36,7 +36,7 @@ namespace VertexShader_Test
             col = Color.White;
             squish_vel = 0;
             squish_amount = 0;
-            flip = flop;
+            flip = flipped;
         }
     }
 }
