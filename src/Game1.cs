@@ -103,7 +103,7 @@ namespace VertexShader_Test
 
             // Advances a fixed 0.04 per update, not by elapsed time, and wraps at 2π so the
             // shader's phase stays small and the sway repeats every 157 updates.
-            fTimer = (fTimer + 0.04f) % 6.2831855f;
+            fTimer = (fTimer + 0.04f) % MathHelper.TwoPi;
 
             base.Update(gameTime);
         }
@@ -126,15 +126,15 @@ namespace VertexShader_Test
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.LinearClamp, DepthStencilState.None, RasterizerState.CullNone, fx);
 
             fx.Parameters["fTimer"].SetValue(fTimer);
-            // Heights are passed as fractions of 768; top_y is 240 / 768 = 0.3125.
-            fx.Parameters["height"].SetValue(grass.bigGrass.Height * (1 / 768.0f));
-            fx.Parameters["top_y"].SetValue(240 / 768.0f);
+            // Heights are passed as fractions of the screen height; top_y is 240 / 768 = 0.3125.
+            fx.Parameters["height"].SetValue(grass.bigGrass.Height * (1f / SCREENHEIGHT));
+            fx.Parameters["top_y"].SetValue(240f / SCREENHEIGHT);
 
             // Background grass
             grass.DrawBackGrass(200f, 240f);
 
             // The interactive grass uses a different texture, so its height is set again.
-            fx.Parameters["height"].SetValue(grass.gras1.Height * (1 / 768.0f));
+            fx.Parameters["height"].SetValue(grass.gras1.Height * (1f / SCREENHEIGHT));
             // Interactive grass
             grass.Draw();
 
