@@ -31,7 +31,6 @@ namespace VertexShader_Test
         public float radius;
         public float spacing;
 
-        float offyy = 0;
 
         // Init
         public DynamicGrass(GraphicsDevice device, SpriteBatch _spriteBatch, Texture2D _texture)
@@ -236,7 +235,7 @@ namespace VertexShader_Test
         public static float fCos(float angle)
         {
 
-            return (float)Math.Cos((float)angle);
+            return (float)Math.Cos(angle);
 
         }
 
@@ -244,7 +243,7 @@ namespace VertexShader_Test
         public static float fSin(float angle)
         {
 
-            return (float)Math.Sin((float)angle);
+            return (float)Math.Sin(angle);
 
         }
 
@@ -279,7 +278,6 @@ namespace VertexShader_Test
 
         public void Draw()
         {
-            float Openscale = 1;
 
             Vector2 pos2 = this.pos;
 
@@ -292,7 +290,7 @@ namespace VertexShader_Test
             {
                 bit = grassBits[i];
 
-                pos2 = pos + bit.pos * Openscale;
+                pos2 = pos + bit.pos;
 
                 // Squash shortens the blade from the top while the bottom edge stays put.
                 location = (new Rectangle(
