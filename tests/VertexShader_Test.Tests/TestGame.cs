@@ -29,6 +29,9 @@ namespace VertexShader_Test.Tests
 
         public TestGame()
         {
+            // One update a frame: with a fixed step, a slow first frame (a cold start) is made up by
+            // several updates in one frame, with no draw or input event between them.
+            IsFixedTimeStep = false;
             games.Add(this);
         }
 
